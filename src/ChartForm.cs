@@ -86,6 +86,10 @@ namespace BI{
 				}
 			}
 		}
+		public void TestChart(string sqlText) {
+			biChartStruct.SQLText = sqlText;
+			this.ViewChart();
+		}
 		public void ClearChart() {
 			chartControl1.Series.Clear();
 		}
