@@ -4,6 +4,7 @@
 //   pivot <database> <sql> [layout xml file]
 using System;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using BI;
 
@@ -27,11 +28,16 @@ static class Program
 		}
 	}
 	/// <summary>
-	/// Closing the window ends the loop and leaves the form to the _Close call.
+	/// Pumps messages until the window is asked to close, leaving the form to the _Close call
+	/// (Application.ExitThread would dispose it).
 	/// </summary>
 	static void RunUntilClosed(IntPtr handle)
 	{
-		Control.FromHandle(handle).FindForm().FormClosing += (sender, e) => { e.Cancel = true; Application.ExitThread(); };
-		Application.Run();
+		bool open = true;
+		Control.FromHandle(handle).FindForm().FormClosing += (sender, e) => { e.Cancel = true; open = false; };
+		while (open) {
+			Application.DoEvents();
+			Thread.Sleep(20);
+		}
 	}
 }

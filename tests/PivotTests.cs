@@ -143,7 +143,7 @@ public class PivotTests
 
 		MainClass.PivotGridForm_SavePivotGridToCompressedFile(handle, file);
 		BIPivotGridStruct pivot = Pivot("");
-		pivot.Connection = new BIPivotGridStruct().Connection;
+		pivot.Connection = new AdsConnectionConfig();
 		pivot.DatasourceType = 1;
 		pivot.PivotDataFileName = file;
 		IntPtr reopened = MainClass.PivotGridForm_Open(pivot);
