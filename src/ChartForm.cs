@@ -107,7 +107,10 @@ namespace BI{
 				// The worker's handlers are called directly with null arguments, so the query and
 				// the chart build run synchronously on the UI thread.
 				backgroundWorker1_DoWork(null,null);
-				backgroundWorker1_RunWorkerCompleted(null,null);
+				if (ds != null)
+					backgroundWorker1_RunWorkerCompleted(null,null);
+				else
+					this.progressPanel1.Visible=false;
 			}catch(Exception caught){
 				MessageBox.Show(caught.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
@@ -125,10 +128,10 @@ namespace BI{
 			this.RunScript(1);
 			this.UpdateStatus(1);
 			try {
-				// If the query fails, ds keeps the previous result, or stays null on the first
-				// load.
+				// If the query fails, ds is null and the chart keeps what it showed before.
 				ds = AdsHelper.ExecuteDataset(connectionString, System.Data.CommandType.Text, biChartStruct.SQLText);
 			}catch(Exception ex) {
+				ds = null;
 				MessageBox.Show(ex.Message, "Error");
 			}
 		}
@@ -201,6 +204,9 @@ namespace BI{
 			try {
 				this.chartControl1.SeriesDataMember = null;
 				this.chartControl1.DataSource = ds.Tables[0];
+				// The panes are made again from the series' pane names below.
+				if (chartControl1.Diagram is XYDiagram)
+					((XYDiagram)chartControl1.Diagram).Panes.Clear();
 				this.chartControl1.Series.Clear();
 				this.chartControl1.BeginInit();
 				if (biChartStruct.LegendUseCheckBoxes == 1)
@@ -231,9 +237,9 @@ namespace BI{
 					chartControl1.Series.Add(s);
 					// Every non-empty pane name adds a new pane, even if an earlier series used
 					// the same name.
-					if (biChartStruct.Series[i-1].PaneName != "") {
-						// The cast gives null when the diagram is not an XY diagram, for example
-						// with Pie.
+					if (biChartStruct.Series[i-1].PaneName != "" && chartControl1.Diagram is XYDiagram) {
+						// Pane names are ignored when the diagram is not an XY diagram, for
+						// example with Pie.
 						XYDiagram diagram = chartControl1.Diagram as XYDiagram;
 						XYDiagramPane pane = new XYDiagramPane(biChartStruct.Series[i-1].PaneName);
 						diagram.Panes.Add(pane);
@@ -241,11 +247,11 @@ namespace BI{
 					}
 				}
 				this.chartControl1.EndInit();
-				if (biChartStruct.AxisXLabelTextPattern != "") {
+				if (biChartStruct.AxisXLabelTextPattern != "" && chartControl1.Diagram is XYDiagram) {
 					XYDiagram diagram = chartControl1.Diagram as XYDiagram;
 					diagram.AxisX.Label.TextPattern = biChartStruct.AxisXLabelTextPattern;
 				}
-				if (biChartStruct.AxisYLabelTextPattern != "") {
+				if (biChartStruct.AxisYLabelTextPattern != "" && chartControl1.Diagram is XYDiagram) {
 					XYDiagram diagram = chartControl1.Diagram as XYDiagram;
 					diagram.AxisY.Label.TextPattern = biChartStruct.AxisYLabelTextPattern;
 				}
@@ -254,6 +260,7 @@ namespace BI{
 				this.RunScript(2);
 				this.UpdateStatus(2);
 			}catch(Exception ex) {
+				this.progressPanel1.Visible=false;
 				MessageBox.Show(ex.Message, "Error");
 			}
 		}

@@ -522,15 +522,18 @@ namespace BI
         }
 
         /// <summary>
-        /// SizeParamIndex = 1 makes the marshaller size the array from len; it reads indexes 0 and
-        /// 1, so len below 2 throws IndexOutOfRangeException.
+        /// SizeParamIndex = 1 makes the marshaller size the array from len; the second item is
+        /// shown only when there is one.
         /// </summary>
         public static int TestArray([In] [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] BIDataset[] Dataset, int len)
         {
             MessageBox.Show(Dataset[0].Name);
             MessageBox.Show(Dataset[0].SQLText);
-            MessageBox.Show(Dataset[1].Name);
-            MessageBox.Show(Dataset[1].SQLText);
+            if (Dataset.Length > 1)
+            {
+                MessageBox.Show(Dataset[1].Name);
+                MessageBox.Show(Dataset[1].SQLText);
+            }
             MessageBox.Show(Dataset.Length.ToString());
             return 1;
         }

@@ -82,6 +82,11 @@ public class ChartTests
 		Assert.Equal(new[] { "Amount", "Also" }, control.Series.ConvertAll(s => s.Name));
 		Assert.Equal("Product", control.Series[0].ArgumentDataMember);
 		Assert.Equal(3, ((DataTable)control.DataSource).Rows.Count);
+
+		MainClass.ChartForm_Refresh(handle, Chart(ByRegion, Series("Items", 0, "Region", "Items", "Items pane")));
+		MainClass.ChartForm_Refresh(handle, Chart(ByRegion, Series("Items", 0, "Region", "Items", "Items pane")));
+
+		Assert.Single(((XYDiagram)control.Diagram).Panes);
 	}
 
 	[Fact]
