@@ -125,8 +125,8 @@ namespace BI{
 		#region backgroundWorker1
 		private void backgroundWorker1_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
 		{
-			this.RunScript(1);
-			this.UpdateStatus(1);
+			this.RunScript(BIChartScriptEvent.LoadingStarted);
+			this.UpdateStatus(BIChartStatus.LoadingStarted);
 			try {
 				// If the query fails, ds is null and the chart keeps what it showed before.
 				ds = AdsHelper.ExecuteDataset(connectionString, System.Data.CommandType.Text, biChartStruct.SQLText);
@@ -257,8 +257,8 @@ namespace BI{
 				}
 				if (this.progressPanel1.Visible)
 					this.progressPanel1.Visible=false;
-				this.RunScript(2);
-				this.UpdateStatus(2);
+				this.RunScript(BIChartScriptEvent.LoadingFinished);
+				this.UpdateStatus(BIChartStatus.LoadingFinished);
 			}catch(Exception ex) {
 				this.progressPanel1.Visible=false;
 				MessageBox.Show(ex.Message, "Error");
